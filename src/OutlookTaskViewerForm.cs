@@ -197,12 +197,10 @@ namespace OutlookViewer
             //XMLファイル
             XmlSerializer serializer = new XmlSerializer(typeof(ApplicationSettings));
 
-            // Not wrapped in using, so the file stays open if deserialization throws.
-            FileStream fs = new FileStream(Global.CONFIG_PATH, FileMode.Open);
-
-            appSettings = (ApplicationSettings)serializer.Deserialize(fs);
-
-            fs.Close();
+            using (FileStream fs = new FileStream(Global.CONFIG_PATH, FileMode.Open))
+            {
+                appSettings = (ApplicationSettings)serializer.Deserialize(fs);
+            }
 
             // Restored values are not checked against the screens, so a window saved on a
             // now-absent display opens off-screen.
