@@ -53,6 +53,7 @@ namespace OutlookViewer.Tests
                 closer.Start();
                 Application.Run(form);
             }
+            // Each form adds its handler to the static event; drop it so later errors show once.
             Application.ThreadException -= form.Application_ThreadException;
             return errorShown;
         }
