@@ -51,8 +51,7 @@ namespace OutlookViewer
             this.notifyIcon.Text = "OutlookMemoViewr";
             this.notifyIcon.Visible = true;
             this.notifyIcon.MouseClick += new MouseEventHandler(this.notifyIcon_MouseClick);
-            ToolStripItem[] toolStripItems = new ToolStripItem[] { this.tmiMinimum, this.tmiExit };
-            this.contextMenuStrip.Items.AddRange(toolStripItems);
+            this.contextMenuStrip.Items.AddRange(new ToolStripItem[] { this.tmiMinimum, this.tmiExit });
             this.contextMenuStrip.Name = "contextMenuStrip";
             this.contextMenuStrip.Size = new Size(156, 70);
             this.tmiExit.Name = "tmiExit";
