@@ -34,9 +34,5 @@ namespace OutlookViewer
         /// The timestamp is appended straight after this header with no separator.
         /// </summary>
         public const string LOG_HEADER = "■" + SOFTWARE_NAME + " ErrorLog:";
-
-        public Global()
-        {
-        }
     }
 }
